@@ -5,6 +5,7 @@ using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Win32;
+using GrapeCity.Installers.Ultimate.Controls;
 
 namespace GrapeCity.Installers.Ultimate
 {
@@ -79,7 +80,7 @@ namespace GrapeCity.Installers.Ultimate
             // Check if Product Tiles are selected
             if (!currProd.SomeDownloadsSelected())
             {
-                DTIMessageBox msgBox = new DTIMessageBox((Application.Current.Resources["ProductNotSelectedHeader"].ToString()), Application.Current.Resources["ProductNotSelectedMsg"].ToString(), MessageBoxButton.OK);
+                DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["ProductNotSelectedHeader"].ToString()), Application.Current.Resources["ProductNotSelectedMsg"].ToString(), MessageBoxButton.OK);
                 buttonInProgress = false;
                 msgBox.ShowDialog();
                 return;
@@ -90,7 +91,7 @@ namespace GrapeCity.Installers.Ultimate
             // Check if the license agreement is accepted
             if (!(bool)(this.cbLicenseAgreeement.IsChecked))
             {
-                DTIMessageBox msgBox = new DTIMessageBox((Application.Current.Resources["AgreementNotCheckedHeader"].ToString()), Application.Current.Resources["AgreementNotCheckedMsg"].ToString(), MessageBoxButton.OKCancel);
+                DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["AgreementNotCheckedHeader"].ToString()), Application.Current.Resources["AgreementNotCheckedMsg"].ToString(), MessageBoxButton.OKCancel);
                 msgBox.ShowDialog();
 
                 if (msgBox.DialogResult == true)
@@ -112,7 +113,7 @@ namespace GrapeCity.Installers.Ultimate
 
             if (!currProd.DirectoryExists(parentFolder))
             {
-                DTIMessageBox msgBox = new DTIMessageBox((Application.Current.Resources["FolderNotFoundHeader"].ToString()), Application.Current.Resources["FolderNotFoundMsg"].ToString(), MessageBoxButton.OK);
+                DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["FolderNotFoundHeader"].ToString()), Application.Current.Resources["FolderNotFoundMsg"].ToString(), MessageBoxButton.OK);
                 msgBox.ShowDialog();
                 buttonInProgress = false;
                 return;
@@ -121,7 +122,7 @@ namespace GrapeCity.Installers.Ultimate
             // Check if folder's permissions are valid
             if (!currProd.WriteableFolder(parentFolder))
             {
-                DTIMessageBox msgBox = new DTIMessageBox((Application.Current.Resources["FolderPermissionErrHeader"].ToString()), Application.Current.Resources["FolderPermissionErrMsg"].ToString(), MessageBoxButton.OK);
+                DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["FolderPermissionErrHeader"].ToString()), Application.Current.Resources["FolderPermissionErrMsg"].ToString(), MessageBoxButton.OK);
                 msgBox.ShowDialog();
                 buttonInProgress = false;
                 return;

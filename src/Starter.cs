@@ -30,7 +30,7 @@ namespace GrapeCity.Installers.Ultimate
       if (!Operations.RegistryOperations.CheckInitInfoSent())
       {
         Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("InfoSend"), pcInfo);
-        if (!PrinoNex.WebClientEx.SendRequest(wei, "installdata=" + encodedPcInfo).ToLower().Contains("exception"))
+        if (!PrinoNex.WebClientEx.SendRequest(wei, new[] { "installdata=" + encodedPcInfo }).ToLower().Contains("exception"))
         {
           Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("ErrorInfoSend"), pcInfo);
           Operations.RegistryOperations.SetInitInfoSent();

@@ -40,11 +40,11 @@ namespace GrapeCity.Installers.Ultimate.License
 
         private void btnExit_Click(object sender, RoutedEventArgs e)
         {
-            DTIMessageBox msg;
+            DTIMessageBoxWithScrollBar msg;
 
             if (!((MaskedTextBox)txtKey.Child).MaskCompleted)
             {
-                msg = new DTIMessageBox(("Invalid value"), "Key is not valid", MessageBoxButton.OK);
+                msg = new DTIMessageBoxWithScrollBar(("Invalid value"), "Key is not valid", MessageBoxButton.OK);
                 msg.ShowDialog();
                 return;
             }
@@ -53,7 +53,7 @@ namespace GrapeCity.Installers.Ultimate.License
             
             if (_actProc.StartProcess(arguments))
             {
-                msg = new DTIMessageBox(Application.Current.Resources["DeactivateDialogHeading"].ToString(),
+                msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["DeactivateDialogHeading"].ToString(),
                    Application.Current.Resources["DeactivateDialogMessage"].ToString(), MessageBoxButton.OK);
                 msg.ShowDialog();
                 Application.Current.Shutdown();
@@ -61,7 +61,7 @@ namespace GrapeCity.Installers.Ultimate.License
             }
             else
             {
-                msg = new DTIMessageBox(Application.Current.Resources["DeactivateDialogHeading"].ToString(),
+                msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["DeactivateDialogHeading"].ToString(),
                     Application.Current.Resources["FailedToDeactivate"].ToString(), MessageBoxButton.OK);
                 msg.ShowDialog();
                 Environment.Exit(0);

@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using GrapeCity.Installers.Ultimate.Controls;
 using GrapeCity.Installers.Ultimate.Operations;
 using System.Diagnostics;
 using System.Windows;
@@ -48,7 +49,7 @@ namespace GrapeCity.Installers.Ultimate.License
             }
             else
             {
-                DTIMessageBox msg = new DTIMessageBox(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
+                DTIMessageBoxWithScrollBar msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
                 msg.ShowDialog();
             }
         }

@@ -10,6 +10,8 @@ using Brushes = System.Windows.Media.Brushes;
 using MaskedTextBox = System.Windows.Forms.MaskedTextBox;
 namespace GrapeCity.Installers.Ultimate.License
 {
+    using ActivationAction = GrapeCity.Installers.Ultimate.Enums.ActivationAction;
+
     /// <summary>
     /// Interaction logic for HomePage.xaml
     /// </summary>
@@ -103,7 +105,7 @@ namespace GrapeCity.Installers.Ultimate.License
                     }
                     else
                     {
-                        var msg = new DTIMessageBox(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
+                        var msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
                         msg.ShowDialog();
                     }
                     break;
@@ -136,7 +138,7 @@ namespace GrapeCity.Installers.Ultimate.License
         {
             if ((string.IsNullOrEmpty(txtName.Child.Text)) || (string.IsNullOrEmpty(txtCompany.Child.Text)) || (string.IsNullOrEmpty(txtKey.Child.Text)))
             {
-                var msg = new DTIMessageBox(CommonOps.GetResourceString("InvalidValue"), CommonOps.GetResourceString("Emptylicxvalue"), MessageBoxButton.OK);
+                var msg = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("InvalidValue"), CommonOps.GetResourceString("Emptylicxvalue"), MessageBoxButton.OK);
                 msg.ShowDialog();
 
                 return false;
@@ -144,7 +146,7 @@ namespace GrapeCity.Installers.Ultimate.License
 
             if (!((MaskedTextBox)txtKey.Child).MaskCompleted)
             {
-                var msg = new DTIMessageBox(CommonOps.GetResourceString("InvalidValue"), CommonOps.GetResourceString("InvalidKey"), MessageBoxButton.OK);
+                var msg = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("InvalidValue"), CommonOps.GetResourceString("InvalidKey"), MessageBoxButton.OK);
                 msg.ShowDialog();
 
                 return false;

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Navigation;
+using GrapeCity.Installers.Ultimate.Controls;
 using GrapeCity.Installers.Ultimate.Operations;
 using GrapeCity.Installers.Ultimate.Variables;
 using Brushes = System.Windows.Media.Brushes;
@@ -58,7 +59,7 @@ namespace GrapeCity.Installers.Ultimate.License
             }
             else
             {
-                var msg = new DTIMessageBox(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
+                var msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
                 msg.ShowDialog();
             }
         }

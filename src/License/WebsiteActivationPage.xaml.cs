@@ -2,6 +2,7 @@ using System.Windows.Controls;
 using System;
 using System.Diagnostics;
 using System.Windows;
+using GrapeCity.Installers.Ultimate.Controls;
 using GrapeCity.Installers.Ultimate.Operations;
 
 
@@ -54,7 +55,7 @@ namespace GrapeCity.Installers.Ultimate.License
             }
             else
             {
-                DTIMessageBox msg = new DTIMessageBox(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
+                DTIMessageBoxWithScrollBar msg = new DTIMessageBoxWithScrollBar(Application.Current.Resources["FailedToActivateHeading"].ToString(), _actProc.GetErrorMessageString(), MessageBoxButton.OK);
                 msg.ShowDialog();
             }
         }

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using GrapeCity.Installers.Ultimate.Controls;
-using GrapeCity.Installers.Ultimate.Windows;
 using GrapeCity.Installers.Ultimate.Variables;
 using System.Linq;
 using System.Xml.Linq;

@@ -1,5 +1,4 @@
 using System.Windows;
-using GrapeCity.Installers.Ultimate.Windows;
 using System.IO;
 using GrapeCity.Installers.Ultimate.Variables;
 using System.Net;

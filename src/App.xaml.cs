@@ -222,6 +222,8 @@ namespace GrapeCity.Installers.Ultimate
 
         #region Public Properties
         public C1LicenseActivationProcess ActivationProcess { get; set; }
+
+        public ProductDetailUpdate ProductDetail { get; set; }
         #endregion
     }
 }

@@ -66,7 +66,7 @@ namespace GrapeCity.Installers.Ultimate
 				HelpLink = string.Format(".resources.{0}", helpLink);	
 			}
 
-			this.InstallMode = TileInstallMode.DownloadAndInstall;
+			this.InstallMode = this.DownloadOnly ? TileInstallMode.DownloadOnly : TileInstallMode.DownloadAndInstall;
 
 			#region Eval Border stuff
 			if (Global.UltimateLicenseFound)

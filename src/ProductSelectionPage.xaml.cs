@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -137,7 +138,7 @@ namespace GrapeCity.Installers.Ultimate
             buttonInProgress = false;
 
             // change to progress page and start download
-            page2 = new ProgressPage();
+            page2 = new ProgressPage(currProd.ProductTiles.Where(t => t.Selected).ToList());
             this.NavigationService.Navigate(page2);
 
         }

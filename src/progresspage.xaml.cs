@@ -125,10 +125,11 @@ namespace GrapeCity.Installers.Ultimate
                 {
                     CreateNoWindow = false,
                     FileName = msi ? "msiexec.exe" : flloc,
-                    Arguments = msi ? "/i \"" + flloc + "\" /qn /lvex " + logFile : args
+                    Arguments = msi ? "/i \"" + flloc + "\" /qn /lvex \"" + logFile + "\"" : args
                 };
                 process.StartInfo = si;
                 process.Start();
+                Global.ProcessID = process.Id;
                 process.Exited += (sender, e) => Process_Exited(sender, e, prdname, logFile);
                 process.ErrorDataReceived += (sender, e) => Process_ErrorDataReceived(sender, e, prdname, logFile);
                 success = true;
@@ -362,7 +363,7 @@ namespace GrapeCity.Installers.Ultimate
                 }
             }
 
-            var isntallanbles = _installables.Where(i => i.DownLoadError == false && i.InstallMode != DTITileControl.TileInstallMode.None).ToList();
+            var isntallanbles = _installables.Where(i => i.DownLoadError == false && i.InstallMode != DTITileControl.TileInstallMode.DownloadOnly).ToList();
             if (isntallanbles != null && isntallanbles.Any())
             {
                 foreach (var item in isntallanbles)
@@ -427,7 +428,7 @@ namespace GrapeCity.Installers.Ultimate
             PauseBtn.Style = Application.Current.Resources["GenerateBtnStyle"] as Style;
 
             var downloadControl = ProgrssPanel.Children.OfType<DownloadControl>().Where(d => d.DownloadLabel.Content.ToString() == string.Format("{0} {1}", CommonOps.GetResourceString("Downloading"), prd.ProductName)).FirstOrDefault();
-            var lbl = downloadControl.DownloadLabel.Content;
+            var lbl = downloadControl?.DownloadLabel.Content;
             var erroroccured = false;
             var isUserCanceled = false;
 
@@ -453,7 +454,7 @@ namespace GrapeCity.Installers.Ultimate
                 }
             }
 
-            prds.Where(p => p.ProductName == prd.ProductName).FirstOrDefault().ErrorDownloaded(error: !erroroccured, cancelled: isUserCanceled);
+            prds.Where(p => p.ProductName == prd.ProductName).FirstOrDefault().ErrorDownloaded(error: erroroccured, cancelled: isUserCanceled);
             if (downloadControl != null && !erroroccured)
             {
                 downloadControl.DownloadCompleted();

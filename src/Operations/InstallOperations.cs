@@ -403,7 +403,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
 					if (!gccntnrs.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
 					{
-						dtiTile.TileType = isDownloaded ? DTITileControl.TileTypeEnum.Downloaded : DTITileControl.TileTypeEnum.Available;
+						dtiTile.TileType = isDownloaded ? DTITileControl.TileTypeEnum.AlreadyDownloaded : DTITileControl.TileTypeEnum.Default;
 						tiles.Add(dtiTile);
 						continue;
 					}
@@ -427,8 +427,8 @@ namespace GrapeCity.Installers.Ultimate.Operations
 						{
 							var isFull = RegistryOperations.IsFullInstalled(prd.Attribute("ControlPanelEntry").Value);
 							dtiTile.TileType = isFull
-								               ? DTITileControl.TileTypeEnum.FullyInstalled
-								               : isDownloaded ? DTITileControl.TileTypeEnum.Downloaded : DTITileControl.TileTypeEnum.Available;
+								               ? DTITileControl.TileTypeEnum.Installed
+								               : isDownloaded ? DTITileControl.TileTypeEnum.AlreadyDownloaded : DTITileControl.TileTypeEnum.Default;
 							tiles.Add(dtiTile);
 						}
 						else

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using GrapeCity.Installers.Ultimate.Check;
+using GrapeCity.Installers.Ultimate.Operations;
 using GrapeCity.Installers.Ultimate.Variables;
 using Xunit;
 
@@ -24,6 +27,24 @@ namespace Installer.Tests
 
             Assert.Equal("Needs a licence", Misc.GetFailureMessage(products[0]));
             Assert.Equal("", Misc.GetFailureMessage(products[1]));
+        }
+
+        [Fact]
+        public void TheCatalogGivenWithL_IsReachableAndLoadsAndAMissingOneIsNot()
+        {
+            var catalog = "<Products version=\"20231.1\"><Product name=\"A\" /></Products>";
+            var files = new Dictionary<string, byte[]> { { "/products.xml", Encoding.UTF8.GetBytes(catalog) } };
+            using (var server = new LocalServer(files))
+            {
+                Global.AlternateProductXml = server.BaseUrl + "products.xml";
+                Assert.True(Misc.CheckIfCanGoToWeb());
+                Assert.True(CommonOps.GetProductsXml());
+                Assert.Equal("A", Global.ProductXml.Root.Element("Product").Attribute("name").Value);
+
+                Global.AlternateProductXml = server.BaseUrl + "missing.xml";
+                Assert.False(Misc.CheckIfCanGoToWeb());
+                Assert.False(CommonOps.GetProductsXml());
+            }
         }
     }
 }

@@ -55,13 +55,13 @@ namespace GrapeCity.Installers.Ultimate.License
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
+            _actProc.UserDetail = new PersonalDetail();
+            _actProc.UserDetail.CompanyName = this.txtCompany.Child.Text;
+            _actProc.UserDetail.Name = this.txtName.Child.Text;
+            _actProc.UserDetail.Key = this.txtKey.Child.Text;
+
             if ((_actProc.Action != ActivationAction.ActivateSilently) && (_actProc.Action != ActivationAction.Deactivate))
             {
-                _actProc.UserDetail = new PersonalDetail();
-                _actProc.UserDetail.CompanyName = this.txtCompany.Child.Text;
-                _actProc.UserDetail.Name = this.txtName.Child.Text;
-                _actProc.UserDetail.Key = this.txtKey.Child.Text;
-
                 if (CheckRequiredFields())
                 {
                     LoadGrid.Visibility = Visibility.Visible;

@@ -19,15 +19,15 @@ namespace GrapeCity.Installers.Ultimate.Operations
 		private static readonly object LogLock = new object();
 
 		/// <summary>
-		/// The string under that key in the application's resources; the key itself when the key is
-		/// missing or no WPF application can be had (a host without WPF fails when
-		/// FindResourceString is compiled, which is at its call below).
+		/// The string under that key in the application's resources; the key itself when no WPF
+		/// application can be had (a host without WPF fails when FindResourceString is compiled,
+		/// which is at its call below).
 		/// </summary>
 		internal static string GetResourceString(string key)
 		{
 			try
 			{
-				return FindResourceString(key) ?? key;
+				return FindResourceString(key);
 			}
 			catch (Exception)
 			{

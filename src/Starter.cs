@@ -13,6 +13,7 @@ namespace GrapeCity.Installers.Ultimate
     {
       if (Check.Misc.CheckIfCanGoToWeb())
       {
+        SendStartServerData();
         var operationsThread = new System.Threading.Thread(WriteLog);
         operationsThread.Start();
       }

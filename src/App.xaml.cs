@@ -7,6 +7,7 @@
  * unhandled exception in the domain is logged and ends the application.
  */
 using System;
+using System.Linq;
 using System.Windows;
 using System.Threading;
 using GrapeCity.Installers.Ultimate.Variables;
@@ -102,7 +103,7 @@ namespace GrapeCity.Installers.Ultimate
             // UseShellExecute, so Windows asks for administrator rights.
             CommonOps.AddToLog(CommonOps.GetResourceString("RestartAdminLog"), "");
             string assemblylocation = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            string cmdlineargs = Environment.CommandLine;
+            string cmdlineargs = string.Join(" ", e.Args.Select(a => "\"" + a + "\""));
 
             ProcessStartInfo startinfo = new ProcessStartInfo(assemblylocation, cmdlineargs);
             startinfo.UseShellExecute = true;
@@ -216,7 +217,8 @@ namespace GrapeCity.Installers.Ultimate
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
             }
         }
 

@@ -72,7 +72,7 @@ namespace GrapeCity.Installers.Ultimate
 
         mainGrid.Children.Clear();
         currentRow = currentColumn = 0;
-        mainGrid.RowDefinitions.Clear();
+        SetGridRows();
 
         foreach (var item in _dtiTileControls)
         {

@@ -282,15 +282,10 @@ namespace GrapeCity.Installers.Ultimate
                     };
                     process.StartInfo = startInfo;
                     process.Start(); 
+                    process.Dispose();
                 }
                 return;
             }
-
-			if (TileButtonClicked != null)
-			{
-				this.cbSelect.IsChecked = Selected = !Selected;
-				TileButtonClicked.Invoke(this, new EventArgs());
-			}
 
             this.cbSelect.IsChecked = Selected = !Selected;
             cbSelect_Click(sender, e);

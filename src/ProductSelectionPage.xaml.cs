@@ -32,8 +32,8 @@ namespace GrapeCity.Installers.Ultimate
                 if (tempTile.Selected)
                 {
                     selectedCount++;
-                    tempTile.TileButtonClicked += new EventHandler(tile_TileButtonClicked);
                 }
+                tempTile.TileButtonClicked += new EventHandler(tile_TileButtonClicked);
             }
 
             tbTotalSelected.Text = selectedCount.ToString();

@@ -86,6 +86,8 @@ namespace GrapeCity.Installers.Ultimate
 
       var totalSizeToDownload = CommonOps.GetTotalSizeToBeDeposited(ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true).ToList());
       totalTxt.Text = string.Format("{0} Items Selected, {1} GB", totalProducts, totalSizeToDownload.ToString("N4"));
+      StartBtn.ToolTip = totalProducts > 0 ? null : CommonOps.GetResourceString("NoProds");
+      StartBtn.IsEnabled = totalProducts > 0;
     }
 
     private void Tl_TileRemoved(object sender, EventArgs e)

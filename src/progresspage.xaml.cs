@@ -128,10 +128,10 @@ namespace GrapeCity.Installers.Ultimate
                     Arguments = msi ? "/i \"" + flloc + "\" /qn /lvex \"" + logFile + "\"" : args
                 };
                 process.StartInfo = si;
-                process.Start();
-                Global.ProcessID = process.Id;
                 process.Exited += (sender, e) => Process_Exited(sender, e, prdname, logFile);
                 process.ErrorDataReceived += (sender, e) => Process_ErrorDataReceived(sender, e, prdname, logFile);
+                process.Start();
+                Global.ProcessID = process.Id;
                 success = true;
             }
             catch (Exception ex)
@@ -152,6 +152,7 @@ namespace GrapeCity.Installers.Ultimate
         private void Process_Exited(object sender, System.EventArgs e, string prdname, string logFile)
         {
             NextInstall(prdname, logFile);
+            ((Process)sender).Dispose();
         }
 
         private void NextInstall(string prdname, string logFile)

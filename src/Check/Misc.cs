@@ -54,12 +54,13 @@ namespace GrapeCity.Installers.Ultimate.Check
 
             if (iStream == null)
                 return string.Empty;
+            FileStream outS = null;
             try
             {
                 if (File.Exists(outfile))
                     File.Delete(outfile);
 
-                var outS = new FileStream(outfile, System.IO.FileMode.Create);
+                outS = new FileStream(outfile, System.IO.FileMode.Create);
                 int len;
                 byte[] data = new byte[8192]; //8K buffer
                 do
@@ -81,6 +82,11 @@ namespace GrapeCity.Installers.Ultimate.Check
                 CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), ex.TargetSite.ToString());
                 return string.Empty;
             }
+            finally
+            {
+                outS?.Close();
+                iStream.Close();
+            }
         }
 
         internal static bool CheckIfCanGoToWeb()
@@ -100,6 +106,7 @@ namespace GrapeCity.Installers.Ultimate.Check
             }
             catch (Exception ex)
             {
+                (ex as WebException)?.Response?.Close();
                 CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), 108.ToString());
                 CommonOps.AddToLog(CommonOps.GetResourceString("ExceptionLog"), ex.Message);
                 CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), ex.TargetSite.ToString());
@@ -118,7 +125,7 @@ namespace GrapeCity.Installers.Ultimate.Check
                 var pproxy = new WebProxy(proxyUrlParam, true) { Credentials = new NetworkCredential(pusr, ppwd) };
 
                 req = (HttpWebRequest)WebRequest.Create(alturl);
-                req.Timeout = -1;
+                req.Timeout = 60000;
                 req.KeepAlive = true;
                 req.Method = "HEAD";
                 req.Proxy = pproxy;
@@ -140,6 +147,7 @@ namespace GrapeCity.Installers.Ultimate.Check
                 }
                 catch (Exception iex)
                 {
+                    (iex as WebException)?.Response?.Close();
                     CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), 146.ToString());
                     CommonOps.AddToLog(CommonOps.GetResourceString("ExceptionLog"), iex.Message);
                     CommonOps.AddToLog(CommonOps.GetResourceString("TargetsiteLog"), iex.TargetSite.ToString());
@@ -161,6 +169,7 @@ namespace GrapeCity.Installers.Ultimate.Check
                 int timeout = 1000;
                 PingOptions pingOptions = new PingOptions();
                 PingReply reply = ping.Send(host, timeout, buffer, pingOptions);
+                ping.Dispose();
                 return (reply.Status == IPStatus.Success);
             }
             catch (Exception ex)

@@ -20,6 +20,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
         public DTILicenseViewer(string title, List<string> keys)
         {
             InitializeComponent();
+            Title = MessageBoxTitle.Text = title;
             var b = new Button();
             ButtonGrid.ColumnDefinitions.Add(new ColumnDefinition { });
             b.HorizontalAlignment = HorizontalAlignment.Center;

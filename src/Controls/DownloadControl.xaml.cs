@@ -79,7 +79,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
         {
             if (_dwnloadLink != null)
                 CommonOps.AddToLog("ErrDownloading", _dwnloadLink);
-            DownloadLabel.Content = string.Format("{0} {1}", CommonOps.GetResourceString("Downloaded"), _prdName);
+            DownloadLabel.Content = string.Format("{0} {1}", CommonOps.GetResourceString("DownloadError"), _prdName);
             DownLoadError.Visibility = Visibility.Visible;
             InstallLabel.Visibility = SuccessDownloadLabel.Visibility = SuccessInstallLabel.Visibility = 
             InstallError.Visibility = DwnPgrLbl.Visibility = InstlPgrLbl.Visibility = Visibility.Collapsed;
@@ -100,7 +100,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
                 try
                 {
                     var text = File.ReadAllText(logFile);
-                    if (!text.Contains(_logSearchString))
+                    if (_logSearchString != null && !text.Contains(_logSearchString))
                     {
                         errorOccurred = true;
                         _logTxt = text;

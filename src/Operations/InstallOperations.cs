@@ -197,7 +197,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
 									productKey.GetValue("DisplayVersion") as string
 							});
 						}
+						productKey.Close();
 					}
+					key.Close();
 				}
 				catch (Exception ex)
 				{
@@ -225,7 +227,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
 									productKey.GetValue("DisplayVersion") as string
 							});
 						}
+						productKey.Close();
 					}
+					key.Close();
 				}
 				catch (Exception ex)
 				{

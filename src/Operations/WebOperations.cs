@@ -36,6 +36,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 			}
 			catch (WebException ex)
 			{
+				ex.Response?.Close();
 				CommonOps.AddToLog(CommonOps.GetResourceString("RsltLog"), "false");
 				CommonOps.AddToLog(CommonOps.GetResourceString("LineLog"), "39");
 				CommonOps.AddToLog(CommonOps.GetResourceString("ExceptionLog"), ex.Message);

@@ -42,9 +42,8 @@ namespace GrapeCity.Installers.Ultimate.Pages
             if (!CommonOps.GetProductsXml())
             {
                 DTIMessageBoxWithScrollBar mMessageBox = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("InternetConnError"), MessageBoxButton.OK, false);
-                bool? result = mMessageBox.ShowDialog();
-                if (result == true)
-                    return;
+                mMessageBox.ShowDialog();
+                return;
             }
             DTIHomePage d = new DTIHomePage();
             this.NavigationService.Navigate(d);

@@ -221,7 +221,7 @@ namespace PrinoNex
       bool rc = false;
       try
       {
-        using (System.IO.Packaging.Package package = System.IO.Packaging.Package.Open(filename, FileMode.Open))
+        using (System.IO.Packaging.Package package = System.IO.Packaging.Package.Open(filename, FileMode.Open, FileAccess.Read, FileShare.Read))
         {
           var packageSM = new System.IO.Packaging.PackageDigitalSignatureManager(package);
           bool isSigned = packageSM.IsSigned;

@@ -24,7 +24,7 @@ namespace PrinoNex
         protected override WebRequest GetWebRequest(Uri address)
         {
             HttpWebRequest r = base.GetWebRequest(address) as HttpWebRequest;
-            if (ResumeByte > 0) r.AddRange((int)ResumeByte);
+            if (ResumeByte > 0) r.AddRange(ResumeByte);
             return r;
         }
         protected override WebResponse GetWebResponse(WebRequest request)
@@ -202,7 +202,7 @@ namespace PrinoNex
 
         public bool Valid { get { return _valid; } }
 
-        public bool IsBusy { get { return _wc.IsBusy; } }
+        public bool IsBusy { get { return _wc != null && _wc.IsBusy; } }
 
         public object Cookie { get; set; } 
 
@@ -247,8 +247,7 @@ namespace PrinoNex
                     _wc.DownloadFileAsync(_source, _downFile);
                     rc = true;
                 }
-                catch { _valid = rc = false; }
-                _completed = true;
+                catch { _valid = rc = false; _completed = true; }
             }
             return rc;
         }
@@ -265,9 +264,9 @@ namespace PrinoNex
 
         void DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
+            _totalBytes = e.TotalBytesToReceive;
             if (_progress != null)
             {
-                _totalBytes = e.TotalBytesToReceive;
                 // Resume Download need specific CalculateSequence
                 if (_wc != null && _wc.ResumeByte > 0 && _totalBytes != 0) 
                 {
@@ -292,10 +291,10 @@ namespace PrinoNex
                 if (_progress != null)
                 {
                     _progress.Value = 100;
-                    if (OnCompleteDelegate != null)
-                        asyncEndMethodRequired = true;
                 }
-                _valid = true;
+                if (OnCompleteDelegate != null)
+                    asyncEndMethodRequired = true;
+                _valid = e.Error == null;
             }
 
             if (_downFile != null && _downFile != _destinationFile)
@@ -329,6 +328,7 @@ namespace PrinoNex
                 }
                 catch
                 {
+                    _valid = false;
                 }
                 finally
                 {

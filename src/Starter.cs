@@ -27,11 +27,11 @@ namespace GrapeCity.Installers.Ultimate
     {
       string pcInfo = Operations.CommonOps.CreateBaseServerTag();
       string encodedPcInfo = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(pcInfo));
-      var wei = Application.Current.Resources["DownloadManager"].ToString();
+      var downloadManagerUrl = Application.Current.Resources["DownloadManager"].ToString();
       if (!Operations.RegistryOperations.CheckInitInfoSent())
       {
         Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("InfoSend"), pcInfo);
-        if (!PrinoNex.WebClientEx.SendRequest(wei, new[] { "installdata=" + encodedPcInfo }).ToLower().Contains("exception"))
+        if (!PrinoNex.WebClientEx.SendRequest(downloadManagerUrl, new[] { "installdata=" + encodedPcInfo }).ToLower().Contains("exception"))
         {
           Operations.CommonOps.AddToLog(Operations.CommonOps.GetResourceString("ErrorInfoSend"), pcInfo);
           Operations.RegistryOperations.SetInitInfoSent();

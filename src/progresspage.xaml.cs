@@ -43,7 +43,7 @@ namespace GrapeCity.Installers.Ultimate
             GraphicOps.AnimateSize(700, 900, AnimationMode.None);
 
             _installables = new List<ProductContainer>();
-            PrepareInstallaion(selectedProducts);
+            PrepareInstallation(selectedProducts);
             Loaded += ProgressPage_Loaded;
 
 
@@ -68,7 +68,7 @@ namespace GrapeCity.Installers.Ultimate
         /// Prepares the installation
         /// </summary>
         /// <param name="selectedProducts"></param>
-        private void PrepareInstallaion(List<DTITileControl> selectedProducts)
+        private void PrepareInstallation(List<DTITileControl> selectedProducts)
         {
             RegistryOperations.PopulateDownloadLocation();
 
@@ -167,11 +167,11 @@ namespace GrapeCity.Installers.Ultimate
                 }
             }));
             _installables.Where(i => i.ProductName == prdname).FirstOrDefault().Install = true;
-            var downlodables = _installables.Where(i => !i.Install).ToList();
+            var pendingInstalls = _installables.Where(i => !i.Install).ToList();
 
-            if (downlodables.Any())
+            if (pendingInstalls.Any())
             {
-                _downloadables.Enqueue(downlodables.FirstOrDefault());
+                _downloadables.Enqueue(pendingInstalls.FirstOrDefault());
             }
 
             InstallDownload();
@@ -297,7 +297,7 @@ namespace GrapeCity.Installers.Ultimate
                     return;
                 }
                 CommonOps.AddToLog(CommonOps.GetResourceString("DownloadLog"), installable.ProductLink);
-                var isMsi = installable.ProductType == "msi" ? true : false;
+                var isMsi = installable.ProductType == "msi";
 
                 Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
                 {
@@ -353,10 +353,10 @@ namespace GrapeCity.Installers.Ultimate
             PauseBtn.Style = Application.Current.Resources["GenerateBtnDisabledStyle"] as Style;
 
             //downloaderrors
-            var erroableDownloads = _installables.Where(i => i.DownLoadError).ToList();
-            if (erroableDownloads != null)
+            var failedDownloads = _installables.Where(i => i.DownLoadError).ToList();
+            if (failedDownloads != null)
             {
-                foreach (var item in erroableDownloads)
+                foreach (var item in failedDownloads)
                 {
                     var control = new DownloadControl(item.ProductName);
                     control.ErrorDownload();
@@ -364,14 +364,14 @@ namespace GrapeCity.Installers.Ultimate
                 }
             }
 
-            var isntallanbles = _installables.Where(i => i.DownLoadError == false && i.InstallMode != DTITileControl.TileInstallMode.DownloadOnly).ToList();
-            if (isntallanbles != null && isntallanbles.Any())
+            var installables = _installables.Where(i => i.DownLoadError == false && i.InstallMode != DTITileControl.TileInstallMode.DownloadOnly).ToList();
+            if (installables != null && installables.Any())
             {
-                foreach (var item in isntallanbles)
+                foreach (var item in installables)
                 {
                     item.Install = false;
                 }
-                _installables = isntallanbles;
+                _installables = installables;
                 _downloadables.Enqueue(_installables.FirstOrDefault());
                 InstallDownload();
             }
@@ -394,7 +394,7 @@ namespace GrapeCity.Installers.Ultimate
         private void MergeFiles(string orgFile, string resumeFile, System.ComponentModel.AsyncCompletedEventArgs e, List<ProductContainer> prds, ProductContainer prd)
         {
             var fileMerger = new FileMerger();
-            fileMerger.FilesMerged += delegate (object sender, EventArgs o) { FlsMerger_FilesMerged(null, null, e, prds, prd); };
+            fileMerger.FilesMerged += delegate (object sender, EventArgs o) { FileMerger_FilesMerged(null, null, e, prds, prd); };
             fileMerger.MergeFiles(orgFile, resumeFile);
         }
 
@@ -466,10 +466,10 @@ namespace GrapeCity.Installers.Ultimate
                 return;
             }
 
-            var downlodables = _installables.Where(i => i.InstallMode != DTITileControl.TileInstallMode.Install && (i.Downloading == true)).FirstOrDefault();
-            if (downlodables != null)
+            var nextDownload = _installables.Where(i => i.InstallMode != DTITileControl.TileInstallMode.Install && (i.Downloading == true)).FirstOrDefault();
+            if (nextDownload != null)
             {
-                _downloadables.Enqueue(downlodables);
+                _downloadables.Enqueue(nextDownload);
                 DownloadInstallable();
             }
             else
@@ -478,12 +478,12 @@ namespace GrapeCity.Installers.Ultimate
             }
         }
 
-        private void FlsMerger_FilesMerged(object sender, EventArgs e, System.ComponentModel.AsyncCompletedEventArgs e1, List<ProductContainer> prds, ProductContainer prd)
+        private void FileMerger_FilesMerged(object sender, EventArgs e, System.ComponentModel.AsyncCompletedEventArgs downloadResult, List<ProductContainer> prds, ProductContainer prd)
         {
             ShowProgress(hide: true);
             Dispatcher.Invoke(DispatcherPriority.Background, new Action(() =>
             {
-                NextDownload(e1, prds, prd);
+                NextDownload(downloadResult, prds, prd);
             }));
 
         }
@@ -496,8 +496,8 @@ namespace GrapeCity.Installers.Ultimate
         /// <param name="prd"></param>
         private void Client_DownloadProgressChanged(object sender, System.Net.DownloadProgressChangedEventArgs e, ProductContainer prd)
         {
-            double bytesRec = double.Parse((_alreadyDownloadedSize + e.BytesReceived).ToString());
-            double totalBytes = double.Parse((_alreadyDownloadedSize + e.TotalBytesToReceive).ToString());
+            double bytesRec = _alreadyDownloadedSize + e.BytesReceived;
+            double totalBytes = _alreadyDownloadedSize + e.TotalBytesToReceive;
             double percentage = (bytesRec / totalBytes) * 100;
             _downloadProgress = true;
 

@@ -184,7 +184,7 @@ namespace GrapeCity.Installers.Ultimate.Check
         internal static bool CheckIfDownloaded(XElement prd)
         {
             RegistryOperations.PopulateDownloadLocation();
-            string instUrl = prd.Attribute("installerexe").Value.ToString();
+            string instUrl = prd.Attribute("installerexe").Value;
             string flName = Path.Combine(Global.DownloadLocation, new Uri(instUrl).Segments.Last().Trim());
 
             if (File.Exists(flName))

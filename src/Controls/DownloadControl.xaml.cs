@@ -22,12 +22,12 @@ namespace GrapeCity.Installers.Ultimate.Controls
         private string _dwnloadLink;
         private bool _paused;
         private string _prdName = string.Empty;
-        public DownloadControl(string PrdName)
+        public DownloadControl(string prdName)
         {
             InitializeComponent();
-            _prdName = PrdName;
-            DownloadLabel.Content = string.Format("{0} {1}",CommonOps.GetResourceString("Downloading"), PrdName);
-            InstallLabel.Content = string.Format("{0} {1}", CommonOps.GetResourceString("Installing"), PrdName);
+            _prdName = prdName;
+            DownloadLabel.Content = string.Format("{0} {1}",CommonOps.GetResourceString("Downloading"), prdName);
+            InstallLabel.Content = string.Format("{0} {1}", CommonOps.GetResourceString("Installing"), prdName);
             _dwnloadLink = Global.ProductXml.Root.Descendants("Product").Where(p => p.Attribute("name").Value == _prdName).FirstOrDefault().Attribute("installerexe").Value;
             _logSearchString = Global.ProductXml.Root.Descendants("Product").Where(p => p.Attribute("name").Value == _prdName).FirstOrDefault().Attribute("logTextForSuccess")?.Value;
             Loaded += DownloadControl_Loaded;
@@ -35,10 +35,10 @@ namespace GrapeCity.Installers.Ultimate.Controls
 
         private void DownloadControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var da = (Storyboard) Resources["DownloadStoryboard"];
-            var inl = (Storyboard) Resources["InstallStoryboard"];
-            da.Begin();
-            inl.Begin();
+            var downloadStoryboard = (Storyboard) Resources["DownloadStoryboard"];
+            var installStoryboard = (Storyboard) Resources["InstallStoryboard"];
+            downloadStoryboard.Begin();
+            installStoryboard.Begin();
         }
 
         public void InstallFiles()
@@ -70,7 +70,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
             DownLoadError.IsEnabled = InstallError.IsEnabled = true;
         }
 
-        public void DisableErrorErrorClick()
+        public void DisableErrorClick()
         {
             DownLoadError.IsEnabled = InstallError.IsEnabled = false;
         }
@@ -131,8 +131,8 @@ namespace GrapeCity.Installers.Ultimate.Controls
 
         private void InstallError_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            var m = new DTIMessageBoxWithScrollBar("Error", _logTxt,MessageBoxButton.OK, scrollBarVisibility:true);
-            m.ShowDialog();
+            var messageBox = new DTIMessageBoxWithScrollBar("Error", _logTxt,MessageBoxButton.OK, scrollBarVisibility:true);
+            messageBox.ShowDialog();
         }
 
         private void DownLoadError_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -141,8 +141,8 @@ namespace GrapeCity.Installers.Ultimate.Controls
             var msg = _paused ? "download paused" : "is inaccessible";
             if(_dwnloadLink != null)
             {
-                var m = new DTIMessageBoxWithScrollBar("Error", string.Format("{0} {1}",_dwnloadLink,msg), MessageBoxButton.OK, scrollBarVisibility: true);
-                m.ShowDialog();
+                var messageBox = new DTIMessageBoxWithScrollBar("Error", string.Format("{0} {1}",_dwnloadLink,msg), MessageBoxButton.OK, scrollBarVisibility: true);
+                messageBox.ShowDialog();
             }            
         }
     }

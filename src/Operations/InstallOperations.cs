@@ -37,9 +37,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
 			{
 				if (Convert.ToBoolean(isproxyregistry.GetValue("ProxyEnable")))
 				{
-					var test = isproxyregistry.GetValue("ProxyServer").ToString().Split(':');
-					proxyUrl = test[0];
-					proxyPort = int.Parse(test[1]);
+					var proxyServer = isproxyregistry.GetValue("ProxyServer").ToString().Split(':');
+					proxyUrl = proxyServer[0];
+					proxyPort = int.Parse(proxyServer[1]);
 					return true;
 				}
 			}
@@ -274,13 +274,13 @@ namespace GrapeCity.Installers.Ultimate.Operations
 			// -- Check if WebInstaller already created the Registry Key
 			if (c1reg != null)
 			{
-				var _C1Reg = Registry.CurrentUser.OpenSubKey(key, true);
-				if (_C1Reg.GetValue("LastDownloadLocation") == null)
+				var c1RegWritable = Registry.CurrentUser.OpenSubKey(key, true);
+				if (c1RegWritable.GetValue("LastDownloadLocation") == null)
 				{
 					var downloadLoc = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Downloads");
 
 					if (!Directory.Exists(downloadLoc)) { Directory.CreateDirectory(downloadLoc); }
-					_C1Reg.SetValue("LastDownloadLocation", downloadLoc);
+					c1RegWritable.SetValue("LastDownloadLocation", downloadLoc);
 				}
 				return c1reg.GetValue("").ToString();
 			}
@@ -352,29 +352,27 @@ namespace GrapeCity.Installers.Ultimate.Operations
 			int id = 0;
 
 
-			var variableXml = Global.ProductXml;
-
 			// -- Get Control Panel entries to compare against registry and see installed bit
-			if (variableXml.Root.Descendants("Product").Any())
+			if (Global.ProductXml.Root.Descendants("Product").Any())
 			{
-				var buildYearBool = variableXml.Root.Attribute("version").Value.Replace("VelteNor", "").Replace("GrapeCity", "").Split('.');
-				var buildYear = buildYearBool[0];
+				var versionParts = Global.ProductXml.Root.Attribute("version").Value.Replace("VelteNor", "").Replace("GrapeCity", "").Split('.');
+				var buildYear = versionParts[0];
 
 				
 
-				foreach (var prd in variableXml.Root.Descendants("Product"))
+				foreach (var prd in Global.ProductXml.Root.Descendants("Product"))
 				{
 					var isDownloaded = Misc.CheckIfDownloaded(prd);
-					var Prdctbld = prd.Attribute("version").Value;
-					var ExeLink = prd.Attribute("installerexe").Value;
+					var productBuild = prd.Attribute("version").Value;
+					var exeLink = prd.Attribute("installerexe").Value;
 					var chkkey = prd.Attribute("checkkey") == null ? null : prd.Attribute("checkkey").Value;
 
-					if (!WebOperations.CheckIfLinkLive(ExeLink))
+					if (!WebOperations.CheckIfLinkLive(exeLink))
 					{
 						CommonOps.AddToLog(string.Format("{0}:{1}", CommonOps.GetResourceString("Cnntinstall"),
 																prd.Attribute("name").Value), "");
 						CommonOps.AddToLog(string.Format("{0}:{1}", CommonOps.GetResourceString("LinkDead"),
-																ExeLink), "");
+																exeLink), "");
 						continue;
 					}
 
@@ -414,18 +412,18 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
 					var installedPrd = gccntnrs.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault();
 					var installedPrdVer = new Version(installedPrd.Version);
-					var PrdctbldVer = new Version(Prdctbld);
-					if (installedPrdVer < PrdctbldVer)
+					var productBuildVer = new Version(productBuild);
+					if (installedPrdVer < productBuildVer)
 					{
 						dtiTile.TileType = DTITileControl.TileTypeEnum.OlderVersion;
 						tiles.Add(dtiTile);
 					}
-					else if (installedPrdVer > PrdctbldVer)
+					else if (installedPrdVer > productBuildVer)
 					{
 						dtiTile.TileType = DTITileControl.TileTypeEnum.NewerVersion;
 						tiles.Add(dtiTile);
 					}
-					else if (installedPrdVer == PrdctbldVer)
+					else if (installedPrdVer == productBuildVer)
 					{
 						if (prd.Attribute("CheckInstallationType") != null && prd.Attribute("CheckInstallationType").Value == "true")
 						{

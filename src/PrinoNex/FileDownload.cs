@@ -54,9 +54,9 @@ namespace PrinoNex
                     req.Method = "HEAD";
                     WebResponse resp = wc.GetWebResponse(req);
                     fileSize = resp.ContentLength;
-                    DateTime temp = lastModTime;
-                    if (DateTime.TryParse(resp.Headers["Last-Modified"], out temp))
-                        lastModTime = temp;
+                    DateTime parsedTime = lastModTime;
+                    if (DateTime.TryParse(resp.Headers["Last-Modified"], out parsedTime))
+                        lastModTime = parsedTime;
                     resp.Close();
                     rc = true;
                 }
@@ -352,11 +352,11 @@ namespace PrinoNex
                     {
                         if (_wc.ResponseHeaders != null)
                         {
-                            var t = _wc.ResponseHeaders.Get("Last-Modified");
-                            var t2 = DateTime.Now;
-                            if (DateTime.TryParse(t, out t2))
+                            var lastModified = _wc.ResponseHeaders.Get("Last-Modified");
+                            var lastModifiedTime = DateTime.Now;
+                            if (DateTime.TryParse(lastModified, out lastModifiedTime))
                             {
-                                File.SetLastWriteTime(_destinationFile, t2);
+                                File.SetLastWriteTime(_destinationFile, lastModifiedTime);
                             }
                         }
                     }

@@ -79,14 +79,14 @@ namespace GrapeCity.Installers.Ultimate
                 splash.Show(true);
                 ReadArgs(e.Args);
 
-                bool IsNotDuplicate;
+                bool createdNew;
                 // createdNew comes back false when another process already holds this name, which
                 // is how a running copy is detected.
-                _mutex = new Mutex(true, MutexName, out IsNotDuplicate);
-                if (!IsNotDuplicate)
+                _mutex = new Mutex(true, MutexName, out createdNew);
+                if (!createdNew)
                 {
-                    DTIMessageBoxWithScrollBar boxinstance = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("AnotherInstanceRunning"), MessageBoxButton.OK, false);
-                    boxinstance.ShowDialog();
+                    DTIMessageBoxWithScrollBar messageBox = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("AnotherInstanceRunning"), MessageBoxButton.OK, false);
+                    messageBox.ShowDialog();
                     // Ends the process at once, before any window opens or Starter runs.
                     Environment.Exit(0);
                     return;
@@ -94,8 +94,8 @@ namespace GrapeCity.Installers.Ultimate
 
                 // WPF opens this page only after the Startup handler returns.
                 StartupUri = new Uri("HomeWindow.Xaml", UriKind.Relative);
-                Starter starterinstance = new Starter();
-                starterinstance.Start();
+                Starter starter = new Starter();
+                starter.Start();
                 return;
             }
 

@@ -35,8 +35,8 @@ namespace GrapeCity.Installers.Ultimate
             // appearing until navigation finishes.
             LoadGrid.Visibility = Visibility.Visible;
             LoadGrid.Refresh(); //forces it to draw to UI
-            PreProductSelectionPage PPSP = new PreProductSelectionPage();
-            this.NavigationService.Navigate(PPSP);
+            PreProductSelectionPage preProductSelectionPage = new PreProductSelectionPage();
+            this.NavigationService.Navigate(preProductSelectionPage);
         }
         private void btnLiveChat_Click(object sender, RoutedEventArgs e)
         {

@@ -106,9 +106,9 @@ namespace GrapeCity.Installers.Ultimate
 			}
 			#endregion
 
-			var pTX = Global.ProductXml.Root.Descendants("Product").Where(p => p.Attribute("name").Value == tileText);
-			string hTX = pTX?.FirstOrDefault()?.Attribute("ToolTipHeader")?.Value;
-			ToolTipHeader.Text = hTX != null ? hTX : tileText;
+			var products = Global.ProductXml.Root.Descendants("Product").Where(p => p.Attribute("name").Value == tileText);
+			string toolTipHeader = products?.FirstOrDefault()?.Attribute("ToolTipHeader")?.Value;
+			ToolTipHeader.Text = toolTipHeader != null ? toolTipHeader : tileText;
 		}
 
 		#region Public Properties

@@ -27,13 +27,13 @@ namespace GrapeCity.Installers.Ultimate
             ProductTileContainer.Tiles = appProd.ProductTiles;
 
             int selectedCount = 0;
-            foreach (DTITileControl tempTile in appProd.ProductTiles)
+            foreach (DTITileControl tile in appProd.ProductTiles)
             {
-                if (tempTile.Selected)
+                if (tile.Selected)
                 {
                     selectedCount++;
                 }
-                tempTile.TileButtonClicked += new EventHandler(tile_TileButtonClicked);
+                tile.TileButtonClicked += new EventHandler(tile_TileButtonClicked);
             }
 
             tbTotalSelected.Text = selectedCount.ToString();
@@ -44,11 +44,11 @@ namespace GrapeCity.Installers.Ultimate
 
         void tile_TileButtonClicked(object sender, EventArgs e)
         {
-            DTITileControl ButtonSender = sender as DTITileControl;
-            if (ButtonSender != null)
+            DTITileControl tile = sender as DTITileControl;
+            if (tile != null)
             {
-                Int64 fileSize = ButtonSender.DownloadSize + ButtonSender.DownloadSize64;
-                if (!ButtonSender.Selected)
+                Int64 fileSize = tile.DownloadSize + tile.DownloadSize64;
+                if (!tile.Selected)
                 {
                     fileSize = 0 - fileSize;
                     tbTotalSelected.Text = (int.Parse(tbTotalSelected.Text) - 1).ToString();
@@ -76,18 +76,14 @@ namespace GrapeCity.Installers.Ultimate
 
             buttonInProgress = true;
 
-            ProductDetailUpdate currProd = appProd;
-
             // Check if Product Tiles are selected
-            if (!currProd.SomeDownloadsSelected())
+            if (!appProd.SomeDownloadsSelected())
             {
                 DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["ProductNotSelectedHeader"].ToString()), Application.Current.Resources["ProductNotSelectedMsg"].ToString(), MessageBoxButton.OK);
                 buttonInProgress = false;
                 msgBox.ShowDialog();
                 return;
             }
-
-            ProgressPage page2;
 
             // Check if the license agreement is accepted
             if (!(bool)(this.cbLicenseAgreeement.IsChecked))
@@ -110,9 +106,9 @@ namespace GrapeCity.Installers.Ultimate
             this.cbLicenseAgreeement.IsEnabled = false;
             
             // obtain parent folder where installation folder will be created
-            parentFolder = currProd.getDefaultDownloadFolder();
+            parentFolder = appProd.getDefaultDownloadFolder();
 
-            if (!currProd.DirectoryExists(parentFolder))
+            if (!appProd.DirectoryExists(parentFolder))
             {
                 DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["FolderNotFoundHeader"].ToString()), Application.Current.Resources["FolderNotFoundMsg"].ToString(), MessageBoxButton.OK);
                 msgBox.ShowDialog();
@@ -121,7 +117,7 @@ namespace GrapeCity.Installers.Ultimate
             }
 
             // Check if folder's permissions are valid
-            if (!currProd.WriteableFolder(parentFolder))
+            if (!appProd.WriteableFolder(parentFolder))
             {
                 DTIMessageBoxWithScrollBar msgBox = new DTIMessageBoxWithScrollBar((Application.Current.Resources["FolderPermissionErrHeader"].ToString()), Application.Current.Resources["FolderPermissionErrMsg"].ToString(), MessageBoxButton.OK);
                 msgBox.ShowDialog();
@@ -130,23 +126,23 @@ namespace GrapeCity.Installers.Ultimate
             }
 
             // Disable all buttons on screen
-            for (int i = 0; i < currProd.ProductTiles.Count; i++)
+            for (int i = 0; i < appProd.ProductTiles.Count; i++)
             {
-                DTITileControl cTile = currProd.ProductTiles[i];
-                if (cTile != null) cTile.IsEnabled = false;
+                DTITileControl tile = appProd.ProductTiles[i];
+                if (tile != null) tile.IsEnabled = false;
             }
             buttonInProgress = false;
 
             // change to progress page and start download
-            page2 = new ProgressPage(currProd.ProductTiles.Where(t => t.Selected).ToList());
-            this.NavigationService.Navigate(page2);
+            ProgressPage progressPage = new ProgressPage(appProd.ProductTiles.Where(t => t.Selected).ToList());
+            this.NavigationService.Navigate(progressPage);
 
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
         {
-            ExitPage page2 = new ExitPage();
-            this.NavigationService.Navigate(page2);
+            ExitPage exitPage = new ExitPage();
+            this.NavigationService.Navigate(exitPage);
         }
 
         private void btnHome_Click(object sender, RoutedEventArgs e)

@@ -31,9 +31,9 @@ namespace GrapeCity.Installers.Ultimate
       if (Global.Products.Count() > 0 && !_downloadonly)
       {
         ((App)Application.Current).ActivationProcess = new C1LicenseActivationProcess();
-        var res = ((App)Application.Current).ActivationProcess.GetInstalledKeyList();
+        var installedKeys = ((App)Application.Current).ActivationProcess.GetInstalledKeyList();
 
-        if (res != null && res.Count() > 0)
+        if (installedKeys != null && installedKeys.Count() > 0)
         {
           ExitApp();
           return;
@@ -74,8 +74,8 @@ namespace GrapeCity.Installers.Ultimate
 
     private void ActivateBtn_Click(object sender, RoutedEventArgs e)
     {
-      var w = new LicenseWindow();
-      w.ShowDialog();
+      var licenseWindow = new LicenseWindow();
+      licenseWindow.ShowDialog();
     }
   }
 }

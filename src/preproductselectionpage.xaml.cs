@@ -52,9 +52,8 @@ namespace GrapeCity.Installers.Ultimate
 
     private void ActvBtn_Click(object sender, RoutedEventArgs e)
     {
-      var l = new LicenseWindow();
-      var res = l.ShowDialog();
-      if (res == true)
+      var licenseWindow = new LicenseWindow();
+      if (licenseWindow.ShowDialog() == true)
       {
         PopulateTiles();
       }
@@ -78,10 +77,10 @@ namespace GrapeCity.Installers.Ultimate
         NavigationService.Navigate(page);
       }
       totalProducts = (ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true))?.Count() ?? 0;
-      foreach (var tl in ProductTileContainer.Tiles)
+      foreach (var tile in ProductTileContainer.Tiles)
       {
-        tl.TileAdded += new DTITileControl.TileAddedEventHandler(Tl_TileAdded);
-        tl.TileRemoved += new DTITileControl.TileRemovedEventHandler(Tl_TileRemoved);
+        tile.TileAdded += new DTITileControl.TileAddedEventHandler(Tile_TileAdded);
+        tile.TileRemoved += new DTITileControl.TileRemovedEventHandler(Tile_TileRemoved);
       }
 
       var totalSizeToDownload = CommonOps.GetTotalSizeToBeDeposited(ProductTileContainer.Tiles.Where(t => t.cbSelect.IsChecked == true).ToList());
@@ -90,7 +89,7 @@ namespace GrapeCity.Installers.Ultimate
       StartBtn.IsEnabled = totalProducts > 0;
     }
 
-    private void Tl_TileRemoved(object sender, EventArgs e)
+    private void Tile_TileRemoved(object sender, EventArgs e)
     {
       totalProducts--;
       StartBtn.ToolTip = totalProducts > 0 ? null : CommonOps.GetResourceString("NoProds");
@@ -100,7 +99,7 @@ namespace GrapeCity.Installers.Ultimate
       totalTxt.Text = string.Format("{0} Items Selected, {1} GB", totalProducts, totalSizeToDownload.ToString("N4"));
     }
 
-    private void Tl_TileAdded(object sender, EventArgs e)
+    private void Tile_TileAdded(object sender, EventArgs e)
     {
       totalProducts++;
       StartBtn.ToolTip = totalProducts > 0 ? null : CommonOps.GetResourceString("NoProds");

@@ -62,7 +62,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
                 var b2 = new Button();
                 b2.HorizontalAlignment = HorizontalAlignment.Center;
                 b2.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                b2.Click += CancelButton1_Click;
+                b2.Click += CancelButton_Click;
                 Grid.SetColumn(b2, 1);
                 ButtonGrid.Children.Add(b2);
             }
@@ -78,7 +78,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
                 var b2 = new Button();
                 b2.HorizontalAlignment = HorizontalAlignment.Center;
                 b2.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                b2.Click += CancelButton1_Click;
+                b2.Click += CancelButton_Click;
                 Grid.SetColumn(b2, 1);
                 ButtonGrid.Children.Add(b2);
             }
@@ -95,13 +95,13 @@ namespace GrapeCity.Installers.Ultimate.Controls
                 var b2 = new Button();
                 b2.HorizontalAlignment = HorizontalAlignment.Center;
                 b2.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                b2.Click += CancelButton1_Click;
+                b2.Click += CancelButton_Click;
                 Grid.SetColumn(b2, 1);
                 ButtonGrid.Children.Add(b2);
                 var b3 = new Button();
                 b3.HorizontalAlignment = HorizontalAlignment.Center;
                 b3.Style = (Style)Application.Current.Resources["ExitPageButtonStyle"];
-                b3.Click += CancelButton1_Click;
+                b3.Click += CancelButton_Click;
                 Grid.SetColumn(b3, 2);
                 ButtonGrid.Children.Add(b3);
 
@@ -112,7 +112,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
         }        
 
         #region Events
-        private void CancelButton1_Click(object sender, RoutedEventArgs e)
+        private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
 
             DialogResult = false;

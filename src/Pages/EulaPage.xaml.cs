@@ -24,8 +24,8 @@ namespace GrapeCity.Installers.Ultimate.Pages
 
         private void btnHome_Click(object sender, RoutedEventArgs e)
         {
-            DTIHomePage d = new DTIHomePage();
-            NavigationService.Navigate(d);
+            DTIHomePage homePage = new DTIHomePage();
+            NavigationService.Navigate(homePage);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
@@ -40,8 +40,8 @@ namespace GrapeCity.Installers.Ultimate.Pages
 
         private void StartBtn_Click(object sender, RoutedEventArgs e)
         {
-            ProgressPage d = new ProgressPage(InstallableProducts);
-            NavigationService.Navigate(d);
+            ProgressPage progressPage = new ProgressPage(InstallableProducts);
+            NavigationService.Navigate(progressPage);
         }
 
         private void cbLicenseAgreeement_Checked(object sender, RoutedEventArgs e)
@@ -50,7 +50,7 @@ namespace GrapeCity.Installers.Ultimate.Pages
                  : Application.Current.Resources["GenerateBtnDisabledStyle"] as Style;
 
             StartBtn.Width = 100;
-            StartBtn.IsEnabled = (cbLicenseAgreeement.IsChecked == true) ? true : false;
+            StartBtn.IsEnabled = cbLicenseAgreeement.IsChecked == true;
 
         }
         #endregion

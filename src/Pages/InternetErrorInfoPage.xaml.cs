@@ -15,38 +15,38 @@ namespace GrapeCity.Installers.Ultimate.Pages
 
         private void btnStartInstall_Click(object sender, RoutedEventArgs e)
         {
-            bool isEmpty = false;
+            bool hasError = false;
             if (!CommonOps.IsValidURI(prxyCntrl.txtboxProxyUrl.Text))
             {
                 prxyCntrl.txtboxProxyUrl.Style = Application.Current.Resources["LoginIdTextBoxErrorStyle"] as Style;
                 prxyCntrl.txtboxProxyUrl.ToolTip = Application.Current.Resources["InvUri"] as string;
-                isEmpty = true;
+                hasError = true;
             }
             if (string.IsNullOrEmpty(prxyCntrl.txtboxProxyUserName.Text))
             {
                 prxyCntrl.txtboxProxyUserName.Style = Application.Current.Resources["LoginIdTextBoxErrorStyle"] as Style;
                 prxyCntrl.txtboxProxyUserName.ToolTip = Application.Current.Resources["NotEmpty"] as string;
-                isEmpty = true;
+                hasError = true;
             }
             if (string.IsNullOrEmpty(prxyCntrl.pwdboxProxyPassword.Password))
             {
                 prxyCntrl.pwdboxProxyPassword.Style = Application.Current.Resources["PasswordTextBoxErrorStyle"] as Style;
                 prxyCntrl.pwdboxProxyPassword.ToolTip = Application.Current.Resources["NotEmpty"] as string;
-                isEmpty = true;
+                hasError = true;
             }
-            if (isEmpty)
+            if (hasError)
                 return;
             Global.ProxyUrl = prxyCntrl.txtboxProxyUrl.Text.Trim();
             Global.ProxyUser = prxyCntrl.txtboxProxyUserName.Text.Trim();
             Global.ProxyPassWord = prxyCntrl.pwdboxProxyPassword.Password;
             if (!CommonOps.GetProductsXml())
             {
-                DTIMessageBoxWithScrollBar mMessageBox = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("InternetConnError"), MessageBoxButton.OK, false);
-                mMessageBox.ShowDialog();
+                DTIMessageBoxWithScrollBar messageBox = new DTIMessageBoxWithScrollBar(CommonOps.GetResourceString("Error"), CommonOps.GetResourceString("InternetConnError"), MessageBoxButton.OK, false);
+                messageBox.ShowDialog();
                 return;
             }
-            DTIHomePage d = new DTIHomePage();
-            this.NavigationService.Navigate(d);
+            DTIHomePage homePage = new DTIHomePage();
+            this.NavigationService.Navigate(homePage);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

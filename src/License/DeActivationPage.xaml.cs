@@ -70,16 +70,16 @@ namespace GrapeCity.Installers.Ultimate.License
 
         private void btnKeyList_Click(object sender, RoutedEventArgs e)
         {
-            var Key_lst = new List<String>();
+            var keyList = new List<String>();
             try
             {
                 foreach (String key in _actProc.GetInstalledKeyList())
                 {
                    var keySplit = key.Split(';');
-                   Key_lst.Add(keySplit[1] + "  :  " + keySplit[0]);
+                   keyList.Add(keySplit[1] + "  :  " + keySplit[0]);
                  
                 }
-                var dialog = new DTILicenseViewer(Application.Current.Resources["InstallKeysHeading"].ToString(), Key_lst);
+                var dialog = new DTILicenseViewer(Application.Current.Resources["InstallKeysHeading"].ToString(), keyList);
                 dialog.ShowDialog();
 
                 if (!string.IsNullOrEmpty(Global.LcnsKey2InstlUninstl))

@@ -32,15 +32,14 @@ namespace GrapeCity.Installers.Ultimate.License
             _actProc.AuthorizationNumber = txtAuthNumReply.Text;
             _actProc.ActivationCode= txtActCode.Text;
 
-            string arg = string.Empty;
-            arg = "/as:" + _actProc.UserDetail.Key + " /u:" + _actProc.UserDetail.Name + " /c:" + _actProc.UserDetail.CompanyName + " /au:" + _actProc.AuthorizationNumber + ":" + _actProc.ActivationCode;
+            string arg = "/as:" + _actProc.UserDetail.Key + " /u:" + _actProc.UserDetail.Name + " /c:" + _actProc.UserDetail.CompanyName + " /au:" + _actProc.AuthorizationNumber + ":" + _actProc.ActivationCode;
 
             if (_actProc.StartProcess(arg))
             {
                 if(Variables.Global.LicxNavFromFinish==false)
                 {
-                    PreProductSelectionPage mcp = new PreProductSelectionPage();
-                    NavigationService.Navigate(mcp);
+                    PreProductSelectionPage preProductSelectionPage = new PreProductSelectionPage();
+                    NavigationService.Navigate(preProductSelectionPage);
                 }
                 else
                 {

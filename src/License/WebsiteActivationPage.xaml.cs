@@ -38,15 +38,14 @@ namespace GrapeCity.Installers.Ultimate.License
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
             _actProc.ActivationCode = txtActCode.Text;
-            string arg = string.Empty;
-            arg = "/as:" + _actProc.UserDetail.Key + " /u:" + _actProc.UserDetail.Name + " /c:" + _actProc.UserDetail.CompanyName + " /au:" + _actProc.AuthorizationNumber + ":" + _actProc.ActivationCode;
+            string arg = "/as:" + _actProc.UserDetail.Key + " /u:" + _actProc.UserDetail.Name + " /c:" + _actProc.UserDetail.CompanyName + " /au:" + _actProc.AuthorizationNumber + ":" + _actProc.ActivationCode;
 
             if (_actProc.StartProcess(arg))
             {
                 if (Variables.Global.LicxNavFromFinish == false)
                 {
-                    PreProductSelectionPage mcp = new PreProductSelectionPage();
-                    NavigationService.Navigate(mcp);
+                    PreProductSelectionPage preProductSelectionPage = new PreProductSelectionPage();
+                    NavigationService.Navigate(preProductSelectionPage);
                 }
                 else
                 {

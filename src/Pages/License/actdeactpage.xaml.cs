@@ -77,9 +77,9 @@ namespace GrapeCity.Installers.Ultimate.Pages.License
 
             if(keys != null && keys.Any())
             {
-                InstalledKeys IK = new InstalledKeys(keys, _showAuth, SentWindow);
+                InstalledKeys installedKeys = new InstalledKeys(keys, _showAuth, SentWindow);
                 
-                this.NavigationService.Navigate(IK);                
+                this.NavigationService.Navigate(installedKeys);                
             }
             else
             {
@@ -130,7 +130,7 @@ namespace GrapeCity.Installers.Ultimate.Pages.License
 
         private void btnActivate_Click(object sender, RoutedEventArgs e)
         {
-            var rggeCtrl = true;
+            var isValid = true;
 
             if (rbActivate.IsChecked == true)
             {
@@ -138,21 +138,21 @@ namespace GrapeCity.Installers.Ultimate.Pages.License
                 {
                     txtBoxName.Style = Application.Current.Resources["CreateAccPageTextBoxStyleError"] as Style;
                     txtBoxName.ToolTip = Application.Current.Resources["NoEmptyString"] as string;
-                    rggeCtrl = false;
+                    isValid = false;
                 }
 
                 if (string.IsNullOrEmpty(txtBoxCompany.Text))
                 {
                     txtBoxCompany.Style = Application.Current.Resources["CreateAccPageTextBoxStyleError"] as Style;
                     txtBoxCompany.ToolTip = Application.Current.Resources["NoEmptyString"] as string;
-                    rggeCtrl = false;
+                    isValid = false;
                 }
 
                 if (!GrapeCity.Installers.Ultimate.Check.Misc.CheckIfValidSerialNumber(txtBoxKey.Text))
                 {
                     txtBoxKey.Style = Application.Current.Resources["CreateAccPageTextBoxStyleError"] as Style;
                     txtBoxKey.ToolTip = Application.Current.Resources["InvalidSerial"] as string;
-                    rggeCtrl = false;
+                    isValid = false;
                 }
 
                 if (_actproc.Action == ActivationAction.ActivateByEmail ||
@@ -163,30 +163,30 @@ namespace GrapeCity.Installers.Ultimate.Pages.License
                     {
                         txtAuthNum.Style = Application.Current.Resources["CreateAccPageTextBoxStyleError"] as Style;
                         txtAuthNum.ToolTip = Application.Current.Resources["NoEmptyString"] as string;
-                        rggeCtrl = false;
+                        isValid = false;
                     }
 
                     if (string.IsNullOrEmpty(txtAuthCode.Text))
                     {
                         txtAuthCode.Style = Application.Current.Resources["CreateAccPageTextBoxStyleError"] as Style;
                         txtAuthCode.ToolTip = Application.Current.Resources["NoEmptyString"] as string;
-                        rggeCtrl = false;
+                        isValid = false;
                     }
                 }
             }
 
-            if (!rggeCtrl)
+            if (!isValid)
             {
                 return;
             }
 
-            string LicenseArgs = getLicenseArgs();
+            string licenseArgs = getLicenseArgs();
 
-            Thread T1 = new Thread(() =>
+            Thread thread = new Thread(() =>
                 {
-                    RunActDeact(LicenseArgs, _actproc);
+                    RunActDeact(licenseArgs, _actproc);
                 });
-            T1.Start();
+            thread.Start();
         }
 
         private void RunActDeact(string licenseArgs, C1LicenseActivationProcess actProc)
@@ -256,7 +256,6 @@ namespace GrapeCity.Installers.Ultimate.Pages.License
 
         private void ShowAuth(bool show = true)
         {
-            Window activeWin = Window.GetWindow(this);
             lblAuthNum.Visibility = txtAuthNum.Visibility = lblAuthCode.Visibility = txtAuthCode.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             btnauthHelp.Visibility = show ? Visibility.Visible : Visibility.Collapsed;
             MainGrid.RowDefinitions[10].Height = MainGrid.RowDefinitions[11].Height =

@@ -7,12 +7,6 @@ using System.Windows.Navigation;
 
 namespace GrapeCity.Installers.Ultimate.Pages.License
 {
-    using GrapeCity.Installers.Ultimate.Controls;
-    using GrapeCity.Installers.Ultimate.Operations;
-    using System;
-    using System.Windows;
-    using System.Windows.Controls;
-
     /// <summary>
     /// Interaction logic for InstalledKeys.xaml
     /// </summary>

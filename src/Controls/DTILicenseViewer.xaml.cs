@@ -86,7 +86,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
                 btn.Content = gr;                
                 btn.Style = (Style)Application.Current.Resources["LicenseKeyButtonStyle"];
                 brdr.Child = btn;
-                btn.Click += lcbtn_click;
+                btn.Click += LicenseKeyButton_Click;
                 r = new RowDefinition() { Height = new GridLength(25, GridUnitType.Pixel) };
                 
                 LicnKyGrd.RowDefinitions.Add(r);
@@ -105,7 +105,7 @@ namespace GrapeCity.Installers.Ultimate.Controls
             return (Int32.Parse(updatedYear) + 1).ToString() + ' ' +'Q' + quater;            
         }
 
-        private void lcbtn_click(object sender, RoutedEventArgs e)
+        private void LicenseKeyButton_Click(object sender, RoutedEventArgs e)
         {
             Global.LcnsKey2InstlUninstl = ((Grid)((Button)sender).Content).Children.OfType<TextBlock>().Where((t) => t.Name.StartsWith("KeyTextblk")).FirstOrDefault().Text;
             DialogResult = true;

@@ -36,7 +36,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
         /// <summary>
         /// Message to request the authentication number
         /// </summary>
-        [DllImport(@"C:\Windows\Temp\c1sac.dll", CharSet = CharSet.Ansi)]
+        [DllImport(SACPATH, CharSet = CharSet.Ansi)]
         public static extern bool GetAuthenticationNumberEx(
             uint dwSize,
             StringBuilder strAuthenticationNumber,

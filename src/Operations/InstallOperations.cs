@@ -175,9 +175,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
 		internal static List<GrapeCityContainer> GetGCInstalls()
 		{
-			if (Global.GCCntanrs == null)
+			if (Global.GCContainers == null)
 			{
-				Global.GCCntanrs = new List<GrapeCityContainer>();
+				Global.GCContainers = new List<GrapeCityContainer>();
 				var s = Misc.CheckIf64() ? @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall" : @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
 				RegistryKey key;
 				try
@@ -189,7 +189,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 						var publisher = productKey.GetValue("Publisher") as string;
 						if (publisher != null && publisher.Contains("GrapeCity"))
 						{
-							Global.GCCntanrs.Add(new GrapeCityContainer()
+							Global.GCContainers.Add(new GrapeCityContainer()
 							{
 								ProductName =
 									productKey.GetValue("DisplayName") as string,
@@ -219,7 +219,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 						var publisher = productKey.GetValue("Publisher") as string;
 						if (publisher != null && publisher.Contains("GrapeCity"))
 						{
-							Global.GCCntanrs.Add(new GrapeCityContainer()
+							Global.GCContainers.Add(new GrapeCityContainer()
 							{
 								ProductName =
 									productKey.GetValue("DisplayName") as string,
@@ -243,11 +243,11 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
 			CommonOps.AddToLog(CommonOps.GetResourceString("GCInstLog"), string.Empty);
 
-			foreach (var kc in Global.GCCntanrs)
+			foreach (var kc in Global.GCContainers)
 			{
 				CommonOps.AddToLog(kc.ProductName, kc.Version);
 			}
-			return Global.GCCntanrs;
+			return Global.GCContainers;
 		}
 
 		internal static string Getguid()
@@ -348,7 +348,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 		internal static List<DTITileControl> GetTilesFromXml()
 		{
 			var tiles = new List<DTITileControl>();
-			var gccntnrs = RegistryOperations.GetGCInstalls();
+			var gcContainers = RegistryOperations.GetGCInstalls();
 			int id = 0;
 
 
@@ -403,14 +403,14 @@ namespace GrapeCity.Installers.Ultimate.Operations
 						continue;
 					}
 
-					if (!gccntnrs.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
+					if (!gcContainers.Any(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value))
 					{
 						dtiTile.TileType = isDownloaded ? DTITileControl.TileTypeEnum.AlreadyDownloaded : DTITileControl.TileTypeEnum.Default;
 						tiles.Add(dtiTile);
 						continue;
 					}
 
-					var installedPrd = gccntnrs.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault();
+					var installedPrd = gcContainers.Where(g => g.ProductName == prd.Attribute("ControlPanelEntry").Value).FirstOrDefault();
 					var installedPrdVer = new Version(installedPrd.Version);
 					var productBuildVer = new Version(productBuild);
 					if (installedPrdVer < productBuildVer)

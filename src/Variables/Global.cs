@@ -21,7 +21,7 @@ namespace GrapeCity.Installers.Ultimate.Variables
 
         internal static XDocument ProductXml = null;
 
-        internal static List<GrapeCityContainer> GCCntanrs = null;
+        internal static List<GrapeCityContainer> GCContainers = null;
 
         internal static List<ProductContainer> Products = new List<ProductContainer>();
 

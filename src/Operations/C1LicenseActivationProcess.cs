@@ -13,11 +13,9 @@ namespace GrapeCity.Installers.Ultimate.Operations
     /// </remarks>
     public class C1LicenseActivationProcess
     {
-        #region Fields (4) 
+        #region Fields (3) 
 
         private const string EXENAME = "C1LicenseActivation.exe";
-        // The path that C1SacWrapper loads c1sac.dll from
-        private const string SACPATH = @"C:\Windows\Temp\c1sac.dll";
         private string _exePath;
         private Enums.ApplicationExitCode _exitCode = Enums.ApplicationExitCode.Unknown;
         #endregion Fields 
@@ -138,7 +136,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
             try
             {
-                File.WriteAllBytes(SACPATH, Resources.c1sac);
+                File.WriteAllBytes(C1SacWrapper.SACPATH, Resources.c1sac);
 
                 using (C1SacWrapper sac = new C1SacWrapper())
                 {
@@ -154,7 +152,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
 
             if (string.IsNullOrEmpty(AuthorizationNumber))
             {
-                CommonOps.AddToLog(CommonOps.GetResourceString("AuthNumFailLog"), SACPATH);
+                CommonOps.AddToLog(CommonOps.GetResourceString("AuthNumFailLog"), C1SacWrapper.SACPATH);
             }
         }
 

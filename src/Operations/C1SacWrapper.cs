@@ -20,7 +20,7 @@ namespace GrapeCity.Installers.Ultimate.Operations
         #region Fields (2) 
 
         private IntPtr _dllHandle;
-        private const string SACPATH = @"C:\Windows\Temp\c1sac.dll";
+        internal const string SACPATH = @"C:\Windows\Temp\c1sac.dll";
         #endregion Fields 
 
         #region Constructors (1) 
